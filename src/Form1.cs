@@ -64,7 +64,7 @@ namespace CalviRa
                 ShowError("Can't read location from registry. Probably you are trying to run this setup on machine without SPS/WSS installed or you are not server administrator");
                 return;
             }
-            sStsAdm = "\"" + sWssRoot + "bin\\stsadm.exe\"";
+            sStsAdm = sWssRoot + "bin\\stsadm.exe";
             timer1.Enabled = true;
 
         }
@@ -109,7 +109,7 @@ namespace CalviRa
                 if (File.Exists(sLicPath + "products.xml"))
                 {
                     System.Xml.XmlDocument doc = new System.Xml.XmlDocument();
-                    doc.Load(sLicPath + "products.xml");
+                    doc.LoadXml(File.ReadAllText(sLicPath + "products.xml"));
                     System.Xml.XmlNode nd = doc.SelectSingleNode("PRODUCTS/PRODUCT[LOGO=\"" +
                         sLicenseFile.ToLower() + "\"]");
                     if (nd != null)
@@ -230,7 +230,7 @@ namespace CalviRa
                 Directory.CreateDirectory(sLicPath + "\\images");
             File.Copy(sPath + sProductLic, sLicPath + "\\images\\" + sProductLic, true);
             System.Xml.XmlDocument doc2 = new System.Xml.XmlDocument();
-            doc2.Load(sLicPath + "products.xml");
+            doc2.LoadXml(File.ReadAllText(sLicPath + "products.xml"));
             System.Xml.XmlNode root = doc2.SelectSingleNode("PRODUCTS");
             System.Xml.XmlNode node2 = root.SelectSingleNode("PRODUCT[ID=\"" + sProductID + "\"]");
             if (node2 == null)
@@ -502,7 +502,7 @@ namespace CalviRa
             {
                 tbInfo.Text = "Error raised by command: \r\n";
                 WriteInfo(sCommand + " " + sArgs);
-                if (sError.ToLower().IndexOf("object referenece") >= 0)
+                if (sError.ToLower().IndexOf("object reference") >= 0)
                 {
                     ShowError("Not enough permissions. You must me Server Administrator and SharePoint Farm Administrator");
                 } 

@@ -27,6 +27,7 @@ namespace CalviRa.Tests
         private void RegisterSharePoint()
         {
             Start("sh", "\"" + Path.Combine(sRoot, "stubs/SharePoint/register.sh") + "\" \"" + Path.Combine(sFolder, "SharePoint") + "\"");
+            Assert.Equal(0, iExitCode);
         }
 
         private void LayLicenseManager()

@@ -484,34 +484,38 @@ namespace CalviRa
         private bool ExecuteCommand(string sCommand, string sArgs)
         {
             
-            System.Diagnostics.Process p = new System.Diagnostics.Process();
-            p.StartInfo.FileName = sCommand;
-            p.StartInfo.Arguments = sArgs;
-            p.StartInfo.UseShellExecute = false;
-            p.StartInfo.CreateNoWindow = true;
-            p.StartInfo.ErrorDialog = true;
-            p.StartInfo.RedirectStandardOutput = true;
-            p.StartInfo.RedirectStandardError = true;
-            p.Start();
-            p.WaitForExit();
-            string sOutput = p.StandardOutput.ReadToEnd();
-            string sError = p.StandardError.ReadToEnd();
-
-            // error
-            if (p.ExitCode != 0)
+            using (System.Diagnostics.Process p = new System.Diagnostics.Process())
             {
-                tbInfo.Text = "Error raised by command: \r\n";
-                WriteInfo(sCommand + " " + sArgs);
-                if (sError.ToLower().IndexOf("object reference") >= 0)
+                p.StartInfo.FileName = sCommand;
+                p.StartInfo.Arguments = sArgs;
+                p.StartInfo.UseShellExecute = false;
+                p.StartInfo.CreateNoWindow = true;
+                p.StartInfo.ErrorDialog = true;
+                p.StartInfo.RedirectStandardOutput = true;
+                p.StartInfo.RedirectStandardError = true;
+                p.Start();
+                // read both streams while stsadm runs, so that a full pipe can't block it
+                System.Threading.Tasks.Task<string> tError = System.Threading.Tasks.Task.Run(() => p.StandardError.ReadToEnd());
+                string sOutput = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                string sError = tError.Result;
+
+                // error
+                if (p.ExitCode != 0)
                 {
-                    ShowError("Not enough permissions. You must me Server Administrator and SharePoint Farm Administrator");
-                } 
-                else
-                    ShowError(sError);
+                    tbInfo.Text = "Error raised by command: \r\n";
+                    WriteInfo(sCommand + " " + sArgs);
+                    if (sError.ToLower().IndexOf("object reference") >= 0)
+                    {
+                        ShowError("Not enough permissions. You must me Server Administrator and SharePoint Farm Administrator");
+                    } 
+                    else
+                        ShowError(sError);
                     
-                return false;
+                    return false;
+                }
+                return true;
             }
-            return true;
         }
 
         private void bContinue_Click(object sender, EventArgs e)

@@ -124,6 +124,11 @@ namespace CalviRa.Tests
             Assert.Contains("<ID>D1</ID>", Products());
             Assert.StartsWith("Demo.wsp\tTrue", Farm());
 
+            // an stsadm that writes more than a pipe holds before it works (fails if it can't write it in 20 s)
+            string sBin = Path.Combine(sFolder, "SharePoint/bin/");
+            File.Move(sBin + "stsadm.exe", sBin + "farm.exe");
+            File.WriteAllText(sBin + "stsadm.exe", "#!/bin/sh\ntimeout 20 sh -c 'yes Working. | head -n 10000' || exit 1\nexec mono \"$(dirname \"$0\")/farm.exe\" \"$@\"\n");
+            Start("chmod", "+x \"" + sBin + "stsadm.exe\"");
             Run("operation=remove pack=Demo.wsp product=Demo id=D1 lic=lcdemo.png ver=1.0.0");
             Assert.Equal(0, iExitCode);
             Assert.DoesNotContain("PRODUCT>", Products());
